@@ -34,6 +34,7 @@ public static class Host
 
     /// <summary>
     /// A player's launch: the build list and player settings, then scene 0, whose SceneLoader loads scene 1.
+    /// What an earlier launch left (kept objects too) goes first, so each test starts fresh.
     /// </summary>
     public static void Launch()
     {
