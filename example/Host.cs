@@ -90,8 +90,9 @@ public static class Host
             Field(game, panel)?.SetActive(false);
         }
         Field(game, "roundEndPanel").AddComponent<Animator>();
-        Field(game, "rateUsPanel").AddComponent<rateUsButton>();
-        Field(game, "rateUsPanel").AddComponent<rateUsCheck>();
+        GameObject rateUsPanel = Field(game, "rateUsPanel");
+        rateUsPanel.AddComponent<rateUsButton>();
+        rateUsPanel.AddComponent<rateUsCheck>();
         Add<GameEndPanel>("GameEndPanel", canvas);
         Add<FracturesClear>("Wall");
         Add<NoSFill>("NoSGauge", canvas).RCCDI.carController = car.GetComponent<RCC_CarControllerV3>();

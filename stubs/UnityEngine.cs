@@ -216,12 +216,17 @@ namespace UnityEngine
                         continue;
                     }
                     behaviour.enabledNow = on;
-                    if (on && !behaviour.awoken)
+                    if (!on)
+                    {
+                        continue;
+                    }
+                    if (!behaviour.awoken)
                     {
                         behaviour.awoken = true;
                         Call(behaviour, "Awake");
                     }
-                    if (on && behaviour.enabledNow)
+                    // Awake may have switched the object off again.
+                    if (behaviour.enabledNow)
                     {
                         Call(behaviour, "OnEnable");
                     }
