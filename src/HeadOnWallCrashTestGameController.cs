@@ -33,7 +33,7 @@ public class HeadOnWallCrashTestGameController : MonoBehaviour
     public Text Itog;
     public Text Mission;
     public Text startRecord;
-    private float jumpSpeed;
+    private float impactSpeed;
     public Text CrashSpeedString;
     public Text CarDeformString;
     public Text ChanceToSurviveString;
@@ -120,10 +120,10 @@ public class HeadOnWallCrashTestGameController : MonoBehaviour
         rangeSlider.SetActive(false);
         pauseBtn.SetActive(false);
         MissionBack.SetActive(false);
-        jumpSpeed = CarContainer.Instance.currCar.GetComponent<RCC_CarControllerV3>().speed;
-        if (jumpSpeed > PlayerPrefs.GetFloat("HeadOnCrashSpeed", 0))
+        impactSpeed = CarContainer.Instance.currCar.GetComponent<RCC_CarControllerV3>().speed;
+        if (impactSpeed > PlayerPrefs.GetFloat("HeadOnCrashSpeed", 0))
         {
-            PlayerPrefs.SetFloat("HeadOnCrashSpeed", jumpSpeed);
+            PlayerPrefs.SetFloat("HeadOnCrashSpeed", impactSpeed);
         }
     }
 
@@ -155,15 +155,15 @@ public class HeadOnWallCrashTestGameController : MonoBehaviour
     {
         Analytics.CustomEvent("HeadOnWallCrashTest FINISHED");
         StartCoroutine(DelayedAd());
-        float jumpSpeedPoints = jumpSpeed;
-        int stars = (int)jumpSpeed / 70;
+        float jumpSpeedPoints = impactSpeed;
+        int stars = (int)impactSpeed / 70;
         // max 210
         if (stars > 3)
         {
             stars = 3;
         }
         GameEndPanel.Instance.SetStars(stars);
-        GameEndPanel.Instance.PrintCurrentAndBestResult((int)jumpSpeed, (int)PlayerPrefs.GetFloat("HeadOnCrashSpeed", 0), 210, "km/h");
+        GameEndPanel.Instance.PrintCurrentAndBestResult((int)impactSpeed, (int)PlayerPrefs.GetFloat("HeadOnCrashSpeed", 0), 210, "km/h");
         // Random offset spans ±70% of speed, e.g. 100 km/h gives 100 ± 70, clamped to 0..100, so
         // high speeds almost always show 100%.
         float deform = Mathf.Clamp(jumpSpeedPoints + UnityEngine.Random.Range((jumpSpeedPoints - jumpSpeedPoints * 0.3f) * -1, jumpSpeedPoints - jumpSpeedPoints * 0.3f), 0, 100);

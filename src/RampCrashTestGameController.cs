@@ -28,7 +28,7 @@ public class RampCrashTestGameController : MonoBehaviour
     public Text Itog;
     public Text Mission;
     public Text startRecord;
-    private float jumpSpeed;
+    private float impactSpeed;
     public CameraFollow CamFol;
 
     public Text CrashSpeedString;
@@ -98,10 +98,10 @@ public class RampCrashTestGameController : MonoBehaviour
         rangeSlider.SetActive(false);
         pauseBtn.SetActive(false);
         MissionBack.SetActive(false);
-        jumpSpeed = CarContainer.Instance.currCar.GetComponent<RCC_CarControllerV3>().speed;
-        if (jumpSpeed > PlayerPrefs.GetFloat("RampImpactSpeed", 0))
+        impactSpeed = CarContainer.Instance.currCar.GetComponent<RCC_CarControllerV3>().speed;
+        if (impactSpeed > PlayerPrefs.GetFloat("RampImpactSpeed", 0))
         {
-            PlayerPrefs.SetFloat("RampImpactSpeed", jumpSpeed);
+            PlayerPrefs.SetFloat("RampImpactSpeed", impactSpeed);
         }
         // Only switches if an RCC camera exists; the slide below runs regardless.
         if (FindObjectOfType<RCC_Camera>())
@@ -142,15 +142,15 @@ public class RampCrashTestGameController : MonoBehaviour
     {
         Analytics.CustomEvent("RampCrashTest FINISHED");
         StartCoroutine(DelayedAd());
-        float jumpSpeedPoints = jumpSpeed;
-        int stars = (int)jumpSpeed / 70;
+        float jumpSpeedPoints = impactSpeed;
+        int stars = (int)impactSpeed / 70;
         // max 210
         if (stars > 3)
         {
             stars = 3;
         }
         GameEndPanel.Instance.SetStars(stars);
-        GameEndPanel.Instance.PrintCurrentAndBestResult((int)jumpSpeed, (int)PlayerPrefs.GetFloat("RampImpactSpeed", 0), 210, "km/h");
+        GameEndPanel.Instance.PrintCurrentAndBestResult((int)impactSpeed, (int)PlayerPrefs.GetFloat("RampImpactSpeed", 0), 210, "km/h");
         // Damage shown as speed ±70%, clamped 0..100.
         float deform = Mathf.Clamp(jumpSpeedPoints + UnityEngine.Random.Range((jumpSpeedPoints - jumpSpeedPoints * 0.3f) * -1, jumpSpeedPoints - jumpSpeedPoints * 0.3f), 0, 100);
         // Survival is 100 minus speed ±50%, clamped.

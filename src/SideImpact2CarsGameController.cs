@@ -27,7 +27,7 @@ public class SideImpact2CarsGameController : MonoBehaviour
     public Text Itog;
     public Text Mission;
     public Text startRecord;
-    private float jumpSpeed;
+    private float impactSpeed;
     public Text CrashSpeedString;
     public Text CarDeformString;
     public Text ChanceToSurviveString;
@@ -104,10 +104,10 @@ public class SideImpact2CarsGameController : MonoBehaviour
         MissionBack.SetActive(false);
         // Speed is read after the slowdown is set, but the car's speed value is unaffected by
         // timeScale at this instant.
-        jumpSpeed = CarContainer.Instance.currCar.GetComponent<RCC_CarControllerV3>().speed;
-        if (jumpSpeed > PlayerPrefs.GetFloat("SideImpact2CarsCrashSpeed", 0))
+        impactSpeed = CarContainer.Instance.currCar.GetComponent<RCC_CarControllerV3>().speed;
+        if (impactSpeed > PlayerPrefs.GetFloat("SideImpact2CarsCrashSpeed", 0))
         {
-            PlayerPrefs.SetFloat("SideImpact2CarsCrashSpeed", jumpSpeed);
+            PlayerPrefs.SetFloat("SideImpact2CarsCrashSpeed", impactSpeed);
         }
     }
 
@@ -137,15 +137,15 @@ public class SideImpact2CarsGameController : MonoBehaviour
     {
         Analytics.CustomEvent("SideImpact2CarsCrashTest FINISHED");
         StartCoroutine(DelayedAd());
-        float jumpSpeedPoints = jumpSpeed;
-        int stars = (int)jumpSpeed / 70;
+        float jumpSpeedPoints = impactSpeed;
+        int stars = (int)impactSpeed / 70;
         // max 210
         if (stars > 3)
         {
             stars = 3;
         }
         GameEndPanel.Instance.SetStars(stars);
-        GameEndPanel.Instance.PrintCurrentAndBestResult((int)jumpSpeed, (int)PlayerPrefs.GetFloat("SideImpact2CarsCrashSpeed", 0), 210, "km/h");
+        GameEndPanel.Instance.PrintCurrentAndBestResult((int)impactSpeed, (int)PlayerPrefs.GetFloat("SideImpact2CarsCrashSpeed", 0), 210, "km/h");
         // Random damage in speed ±70%, clamped to 0..100.
         float deform = Mathf.Clamp(jumpSpeedPoints + UnityEngine.Random.Range((jumpSpeedPoints - jumpSpeedPoints * 0.3f) * -1, jumpSpeedPoints - jumpSpeedPoints * 0.3f), 0, 100);
         // Random survival is 100 minus speed ±50%, clamped.

@@ -27,7 +27,7 @@ public class SideImpactGameController : MonoBehaviour
     public Text Itog;
     public Text Mission;
     public Text startRecord;
-    private float jumpSpeed;
+    private float impactSpeed;
     public Text CrashSpeedString;
     public Text CarDeformString;
     public Text ChanceToSurviveString;
@@ -102,11 +102,11 @@ public class SideImpactGameController : MonoBehaviour
         rangeSlider.SetActive(false);
         pauseBtn.SetActive(false);
         MissionBack.SetActive(false);
-        jumpSpeed = CarContainer.Instance.currCar.GetComponent<RCC_CarControllerV3>().speed;
+        impactSpeed = CarContainer.Instance.currCar.GetComponent<RCC_CarControllerV3>().speed;
         // max recorded 
-        if (jumpSpeed > PlayerPrefs.GetFloat("SideImpactSpeed", 0))
+        if (impactSpeed > PlayerPrefs.GetFloat("SideImpactSpeed", 0))
         {
-            PlayerPrefs.SetFloat("SideImpactSpeed", jumpSpeed);
+            PlayerPrefs.SetFloat("SideImpactSpeed", impactSpeed);
         }
     }
 
@@ -137,15 +137,15 @@ public class SideImpactGameController : MonoBehaviour
     {
         Analytics.CustomEvent("SideImpactCrashTest FINISHED");
         StartCoroutine(DelayedAd());
-        float jumpSpeedPoints = jumpSpeed;
-        int stars = (int)jumpSpeed / 70;
+        float jumpSpeedPoints = impactSpeed;
+        int stars = (int)impactSpeed / 70;
         // max 210
         if (stars > 3)
         {
             stars = 3;
         }
         GameEndPanel.Instance.SetStars(stars);
-        GameEndPanel.Instance.PrintCurrentAndBestResult((int)jumpSpeed, (int)PlayerPrefs.GetFloat("SideImpactSpeed", 0), 210, "km/h");
+        GameEndPanel.Instance.PrintCurrentAndBestResult((int)impactSpeed, (int)PlayerPrefs.GetFloat("SideImpactSpeed", 0), 210, "km/h");
         // Displayed damage is speed ±70%, clamped to 0..100, e.g. 50 km/h gives 15..85.
         float deform = Mathf.Clamp(jumpSpeedPoints + UnityEngine.Random.Range((jumpSpeedPoints - jumpSpeedPoints * 0.3f) * -1, jumpSpeedPoints - jumpSpeedPoints * 0.3f), 0, 100);
         // Survival is 100 minus speed ±50% clamped, e.g. 50 km/h gives 25..75.
