@@ -155,7 +155,6 @@ public class HeadOnWallCrashTestGameController : MonoBehaviour
     {
         Analytics.CustomEvent("HeadOnWallCrashTest FINISHED");
         StartCoroutine(DelayedAd());
-        float jumpSpeedPoints = impactSpeed;
         int stars = (int)impactSpeed / 70;
         // max 210
         if (stars > 3)
@@ -166,11 +165,11 @@ public class HeadOnWallCrashTestGameController : MonoBehaviour
         GameEndPanel.Instance.PrintCurrentAndBestResult((int)impactSpeed, (int)PlayerPrefs.GetFloat("HeadOnCrashSpeed", 0), 210, "km/h");
         // Random offset spans ±70% of speed, e.g. 100 km/h gives 100 ± 70, clamped to 0..100, so
         // high speeds almost always show 100%.
-        float deform = Mathf.Clamp(jumpSpeedPoints + UnityEngine.Random.Range((jumpSpeedPoints - jumpSpeedPoints * 0.3f) * -1, jumpSpeedPoints - jumpSpeedPoints * 0.3f), 0, 100);
+        float deform = Mathf.Clamp(impactSpeed + UnityEngine.Random.Range((impactSpeed - impactSpeed * 0.3f) * -1, impactSpeed - impactSpeed * 0.3f), 0, 100);
         // Same scheme with ±50%; survival is 100 minus the clamped value, so it stays in 0..100.
-        float survive = 100 - Mathf.Clamp(jumpSpeedPoints + UnityEngine.Random.Range((jumpSpeedPoints - jumpSpeedPoints * 0.5f) * -1, jumpSpeedPoints - jumpSpeedPoints * 0.5f), 0, 100);
+        float survive = 100 - Mathf.Clamp(impactSpeed + UnityEngine.Random.Range((impactSpeed - impactSpeed * 0.5f) * -1, impactSpeed - impactSpeed * 0.5f), 0, 100);
         // Appends to the existing label text, so the label's design-time text acts as the prefix.
-        CrashSpeedString.text += (int)jumpSpeedPoints + "km/h";
+        CrashSpeedString.text += (int)impactSpeed + "km/h";
         CarDeformString.text += deform + "%";
         ChanceToSurviveString.text += survive + "%";
         roundEndPanel.SetActive(true);

@@ -137,7 +137,6 @@ public class SideImpact2CarsGameController : MonoBehaviour
     {
         Analytics.CustomEvent("SideImpact2CarsCrashTest FINISHED");
         StartCoroutine(DelayedAd());
-        float jumpSpeedPoints = impactSpeed;
         int stars = (int)impactSpeed / 70;
         // max 210
         if (stars > 3)
@@ -147,10 +146,10 @@ public class SideImpact2CarsGameController : MonoBehaviour
         GameEndPanel.Instance.SetStars(stars);
         GameEndPanel.Instance.PrintCurrentAndBestResult((int)impactSpeed, (int)PlayerPrefs.GetFloat("SideImpact2CarsCrashSpeed", 0), 210, "km/h");
         // Random damage in speed ±70%, clamped to 0..100.
-        float deform = Mathf.Clamp(jumpSpeedPoints + UnityEngine.Random.Range((jumpSpeedPoints - jumpSpeedPoints * 0.3f) * -1, jumpSpeedPoints - jumpSpeedPoints * 0.3f), 0, 100);
+        float deform = Mathf.Clamp(impactSpeed + UnityEngine.Random.Range((impactSpeed - impactSpeed * 0.3f) * -1, impactSpeed - impactSpeed * 0.3f), 0, 100);
         // Random survival is 100 minus speed ±50%, clamped.
-        float survive = 100 - Mathf.Clamp(jumpSpeedPoints + UnityEngine.Random.Range((jumpSpeedPoints - jumpSpeedPoints * 0.5f) * -1, jumpSpeedPoints - jumpSpeedPoints * 0.5f), 0, 100);
-        CrashSpeedString.text += (int)jumpSpeedPoints + "km/h";
+        float survive = 100 - Mathf.Clamp(impactSpeed + UnityEngine.Random.Range((impactSpeed - impactSpeed * 0.5f) * -1, impactSpeed - impactSpeed * 0.5f), 0, 100);
+        CrashSpeedString.text += (int)impactSpeed + "km/h";
         CarDeformString.text += deform + "%";
         ChanceToSurviveString.text += survive + "%";
         roundEndPanel.SetActive(true);

@@ -137,7 +137,6 @@ public class SideImpactGameController : MonoBehaviour
     {
         Analytics.CustomEvent("SideImpactCrashTest FINISHED");
         StartCoroutine(DelayedAd());
-        float jumpSpeedPoints = impactSpeed;
         int stars = (int)impactSpeed / 70;
         // max 210
         if (stars > 3)
@@ -147,11 +146,11 @@ public class SideImpactGameController : MonoBehaviour
         GameEndPanel.Instance.SetStars(stars);
         GameEndPanel.Instance.PrintCurrentAndBestResult((int)impactSpeed, (int)PlayerPrefs.GetFloat("SideImpactSpeed", 0), 210, "km/h");
         // Displayed damage is speed ±70%, clamped to 0..100, e.g. 50 km/h gives 15..85.
-        float deform = Mathf.Clamp(jumpSpeedPoints + UnityEngine.Random.Range((jumpSpeedPoints - jumpSpeedPoints * 0.3f) * -1, jumpSpeedPoints - jumpSpeedPoints * 0.3f), 0, 100);
+        float deform = Mathf.Clamp(impactSpeed + UnityEngine.Random.Range((impactSpeed - impactSpeed * 0.3f) * -1, impactSpeed - impactSpeed * 0.3f), 0, 100);
         // Survival is 100 minus speed ±50% clamped, e.g. 50 km/h gives 25..75.
-        float survive = 100 - Mathf.Clamp(jumpSpeedPoints + UnityEngine.Random.Range((jumpSpeedPoints - jumpSpeedPoints * 0.5f) * -1, jumpSpeedPoints - jumpSpeedPoints * 0.5f), 0, 100);
+        float survive = 100 - Mathf.Clamp(impactSpeed + UnityEngine.Random.Range((impactSpeed - impactSpeed * 0.5f) * -1, impactSpeed - impactSpeed * 0.5f), 0, 100);
         // These labels are appended to, so calling this twice would duplicate values.
-        CrashSpeedString.text += (int)jumpSpeedPoints + "km/h";
+        CrashSpeedString.text += (int)impactSpeed + "km/h";
         CarDeformString.text += deform + "%";
         ChanceToSurviveString.text += survive + "%";
         roundEndPanel.SetActive(true);
