@@ -10,11 +10,11 @@ using Object = UnityEngine.Object;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Each job of the game played from the start in example/, as the player would, through typed commands.
+/// Each part of the game played from the start in example/, as the player would, through typed commands.
 /// </summary>
-public class JobTests
+public class GameTests
 {
-    public JobTests()
+    public GameTests()
     {
         PlayerPrefs.path = Path.Combine(Path.GetTempPath(), "crashtest-tests-prefs.txt");
         PlayerPrefs.DeleteAll();
@@ -206,7 +206,7 @@ public class JobTests
         Assert.Equal(250, Object.FindObjectOfType<rampTrigger>().cam.farClipPlane);
     }
 
-    // The rules the jobs rest on.
+    // The rules the parts above rest on.
 
     [Fact]
     public void StarsAreCappedAtThree()
