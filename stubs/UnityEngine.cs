@@ -49,7 +49,6 @@ namespace UnityEngine
         public Transform transform;
         public bool activeSelf { get; private set; } = true;
         public bool activeInHierarchy => activeSelf && (!transform.parent || transform.parent.gameObject.activeInHierarchy);
-        public GameObject gameObject => this;
         internal GameObject root => transform.parent ? transform.parent.gameObject.root : this;
 
         public GameObject(string name)
@@ -270,8 +269,6 @@ namespace UnityEngine
         internal static double now, unscaledNow;
         public static float timeScale = 1;
         public static float deltaTime;
-        public static float time => (float)now;
-        public static float unscaledTime => (float)unscaledNow;
     }
 
     /// <summary>Saved between runs in the file at path (setting PLAYERPREFS_FILE, else the temp folder).</summary>
